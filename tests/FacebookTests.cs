@@ -15,16 +15,16 @@ using Xunit;
 // Runs FacebookAdapter against the Graph stand-in, started here on a free port.
 public class FacebookTests
 {
-    private static readonly GraphServer Graph = StartGraph();
+    private static readonly GraphServer Graph;
 
-    private static GraphServer StartGraph()
+    static FacebookTests()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         string url = $"http://localhost:{((IPEndPoint)probe.LocalEndpoint).Port}/";
         probe.Stop();
         Environment.SetEnvironmentVariable("FACEBOOK_GRAPH_URL", url);
-        return new GraphServer(url, Path.Combine(AppContext.BaseDirectory, "seed.json"));
+        Graph = new GraphServer(url, Path.Combine(AppContext.BaseDirectory, "seed.json"));
     }
 
     public FacebookTests()
