@@ -49,11 +49,9 @@ namespace Facebook
 
             var content = new FormUrlEncodedContent(values);
             string url = (Environment.GetEnvironmentVariable("FACEBOOK_GRAPH_URL") ?? "http://localhost:5099/").TrimEnd('/') + "/" + path.TrimStart('/');
-            var request = new HttpRequestMessage(method, url);
-            if (method == HttpMethod.Post)
-                request.Content = content;
-            else
-                request.RequestUri = new Uri(url + (url.Contains('?') ? "&" : "?") + content.ReadAsStringAsync().Result);
+            var request = method == HttpMethod.Post
+                ? new HttpRequestMessage(method, url) { Content = content }
+                : new HttpRequestMessage(method, url + (url.Contains('?') ? "&" : "?") + content.ReadAsStringAsync().Result);
 
             using HttpResponseMessage response = Http.Send(request);
             using JsonDocument document = JsonDocument.Parse(response.Content.ReadAsStream());

@@ -48,8 +48,7 @@ namespace FacebookGraph
                 if (request.HttpMethod == "POST")
                     values.Add(HttpUtility.ParseQueryString(new StreamReader(request.InputStream).ReadToEnd()));
                 string[] path = request.Url.AbsolutePath.Trim('/').Split('/');
-                int status = 200;
-                JsonNode answer = Answer(request.HttpMethod, path, values, ref status);
+                (int status, JsonNode answer) = Answer(request.HttpMethod, path, values);
 
                 byte[] body = Encoding.UTF8.GetBytes(answer.ToJsonString());
                 context.Response.StatusCode = status;
@@ -59,28 +58,28 @@ namespace FacebookGraph
             }
         }
 
-        private JsonNode Answer(string method, string[] path, System.Collections.Specialized.NameValueCollection values, ref int status)
+        private (int, JsonNode) Answer(string method, string[] path, System.Collections.Specialized.NameValueCollection values)
         {
             JsonNode user = users.FirstOrDefault(u => (string)u["token"] == values["access_token"]);
             if (user == null)
-                return Error(status = 401, "Invalid OAuth access token.");
+                return Error(401, "Invalid OAuth access token.");
 
             if (method == "POST" && path.Length == 2 && path[1] == "feed")
             {
                 string owner = path[0] == "me" ? (string)user["id"] : path[0];
                 if (owner != (string)user["id"] && !user["pages"].AsArray().Any(page => (string)page == owner))
-                    return Error(status = 400, $"Unsupported post request. Object with ID '{owner}' does not exist or cannot be posted to.");
+                    return Error(400, $"Unsupported post request. Object with ID '{owner}' does not exist or cannot be posted to.");
 
                 var post = new JsonObject { ["id"] = $"{owner}_{posts.Count + 1}" };
                 foreach (string field in new[] { "message", "link", "name", "picture", "privacy" })
                     if (values[field] != null)
                         post[field] = field == "privacy" ? JsonNode.Parse(values[field]) : values[field];
                 posts[(string)post["id"]] = post;
-                return new JsonObject { ["id"] = (string)post["id"] };
+                return (200, new JsonObject { ["id"] = (string)post["id"] });
             }
 
             if (method == "GET" && path.Length == 1 && path[0] == "me")
-                return new JsonObject { ["id"] = (string)user["id"], ["name"] = (string)user["name"] };
+                return (200, new JsonObject { ["id"] = (string)user["id"], ["name"] = (string)user["name"] });
 
             if (method == "GET" && posts.TryGetValue(path[0], out JsonObject stored))
             {
@@ -94,18 +93,18 @@ namespace FacebookGraph
                     if (shares > 0)
                         answer["shares"] = new JsonObject { ["count"] = shares };
                     answer["comments"] = new JsonObject { ["data"] = stored["comments"]?.DeepClone() ?? new JsonArray() };
-                    return answer;
+                    return (200, answer);
                 }
                 if (path.Length == 2 && path[1] == "likes")
-                    return new JsonObject { ["data"] = new JsonArray(), ["summary"] = new JsonObject { ["total_count"] = (int?)stored["likes"] ?? 0 } };
+                    return (200, new JsonObject { ["data"] = new JsonArray(), ["summary"] = new JsonObject { ["total_count"] = (int?)stored["likes"] ?? 0 } });
             }
 
-            return Error(status = 404, $"Unsupported {method.ToLowerInvariant()} request. Object with ID '{path[0]}' does not exist.");
+            return Error(404, $"Unsupported {method.ToLowerInvariant()} request. Object with ID '{path[0]}' does not exist.");
         }
 
-        private static JsonObject Error(int status, string message)
+        private static (int, JsonNode) Error(int status, string message)
         {
-            return new JsonObject { ["error"] = new JsonObject { ["message"] = message, ["code"] = status } };
+            return (status, new JsonObject { ["error"] = new JsonObject { ["message"] = message, ["code"] = status } });
         }
     }
 }
