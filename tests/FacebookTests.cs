@@ -150,7 +150,7 @@ public class FacebookTests
     [Theory]
     [InlineData("pages/MyPage/12345/", "12345")]
     [InlineData("https://www.facebook.com/MyPage?ref=x", "MyPage")]
-    [InlineData("https://www.facebook.com/?ref=x", "?ref=x")]
+    [InlineData("https://www.facebook.com/MyPage/?ref=x", "MyPage")]
     [InlineData(null, "")]
     [InlineData("", "")]
     public void GetPageIDKeepsTheLastSegment(string url, string pageId)

@@ -296,8 +296,8 @@ namespace Norrovia.Content.Social.Adapters.FacebookAdapter
         }
 
         /// <summary>
-        /// Strips trailing slashes and spaces, keeps the last path segment and cuts a query string:
-        /// "pages/MyPage/12345/" gives "12345", and "MyPage?ref=x" gives "MyPage"; a null or empty
+        /// Cuts a query string, strips trailing slashes and spaces and keeps the last path segment:
+        /// "pages/MyPage/12345/" gives "12345", and "MyPage/?ref=x" gives "MyPage"; a null or empty
         /// URL gives an empty string.
         /// </summary>
         public static string GetPageID(string url)
@@ -305,10 +305,8 @@ namespace Norrovia.Content.Social.Adapters.FacebookAdapter
             string pageId = string.Empty;
             if (!string.IsNullOrEmpty(url))
             {
-                pageId = url.TrimEnd(new char[] { '/', ' ' });
+                pageId = url.Split('?')[0].TrimEnd(new char[] { '/', ' ' });
                 pageId = pageId.Substring(pageId.LastIndexOf('/') + 1);
-                // A '?' at position 0 is not cut, so a segment that starts with the query string
-                // is returned unchanged.
                 if (pageId.IndexOf('?') > 0)
                     pageId = pageId.Substring(0, pageId.IndexOf('?'));
             }
