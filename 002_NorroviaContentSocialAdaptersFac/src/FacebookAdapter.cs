@@ -307,8 +307,6 @@ namespace Norrovia.Content.Social.Adapters.FacebookAdapter
             {
                 pageId = url.Split('?')[0].TrimEnd(new char[] { '/', ' ' });
                 pageId = pageId.Substring(pageId.LastIndexOf('/') + 1);
-                if (pageId.IndexOf('?') > 0)
-                    pageId = pageId.Substring(0, pageId.IndexOf('?'));
             }
             return pageId;
         }
