@@ -49,7 +49,7 @@ namespace Norrovia.Content.Social.Adapters.GooglePlusAdapter
 			Type addInType = typeof(GooglePlusAdapter);
 			// A non-empty refresh token means authorization already finished; a null or empty one
 			// leaves out the success script.
-			bool sended = !string.IsNullOrEmpty(RefreshToken);
+			bool authorized = !string.IsNullOrEmpty(RefreshToken);
 
 			output.WriteLine("<table>");
 			output.WriteLine("<tr><td style=\"width: 170px\">{0}</td>", Translate.Translate("Authorize"));
@@ -63,7 +63,7 @@ namespace Norrovia.Content.Social.Adapters.GooglePlusAdapter
 
 			output.WriteLine("</table>");
 
-			if(sended)
+			if(authorized)
 				output.WriteLine("<script type=\"text/javascript\">Norrovia.SMP.ChannelEdit.onSuccess();</script>");
 		}
 	}
