@@ -143,7 +143,7 @@ namespace Norrovia.Content.Social.Adapters.FacebookAdapter
             FacebookPostMetrics metrics = null;
             FacebookClient client = null;
             DateTime filterFrom = DateTime.MinValue;
-            DateTime filterCreatedDate = DateTime.MinValue;
+            DateTime createdDate = DateTime.MinValue;
             DateTime filterTo = DateTime.MaxValue;
             SortedDictionary<DateTime, int> dynamics = null;
 
@@ -199,16 +199,16 @@ namespace Norrovia.Content.Social.Adapters.FacebookAdapter
                             // totalComments counts every comment with a created_time, even one
                             // that fails to parse or falls outside From/To; only parsed, in-range
                             // comments reach the per-day buckets.
-                            if (DateTime.TryParseExact(comment.created_time, "yyyy-MM-ddTHH:mm:ss%K", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out filterCreatedDate) && filterCreatedDate >= filterFrom && filterCreatedDate <= filterTo)
+                            if (DateTime.TryParseExact(comment.created_time, "yyyy-MM-ddTHH:mm:ss%K", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out createdDate) && createdDate >= filterFrom && createdDate <= filterTo)
                             {
                                 // Truncating to the day, with one millisecond kept, makes all
                                 // comments of one calendar day share a key: comments at 10:20 and
                                 // 23:59 on the same day give one entry with count 2.
-                                filterCreatedDate = new DateTime(filterCreatedDate.Year, filterCreatedDate.Month, filterCreatedDate.Day, 0, 0, 0, 1);
-                                if (!dynamics.ContainsKey(filterCreatedDate))
-                                    dynamics.Add(filterCreatedDate, 1);
+                                createdDate = new DateTime(createdDate.Year, createdDate.Month, createdDate.Day, 0, 0, 0, 1);
+                                if (!dynamics.ContainsKey(createdDate))
+                                    dynamics.Add(createdDate, 1);
                                 else
-                                    dynamics[filterCreatedDate] += 1;
+                                    dynamics[createdDate] += 1;
                             }
                             totalComments++;
                         }
